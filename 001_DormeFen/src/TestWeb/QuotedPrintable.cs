@@ -1,0 +1,72 @@
+using System;
+using System.Collections;
+using System.Text;
+using System.Text.RegularExpressions;
+
+namespace TestWeb
+{
+	/// <summary>
+	/// QuotedPrintableのデコード
+	/// </summary>
+	public class QuotedPrintable
+	{
+		/// <summary>
+		/// Soft line breaks "=\r\n" are removed first. Each "=XX" hex pair becomes one byte, and
+		/// all other characters become their ASCII bytes. For example, "a=3Db" gives 0x61, 0x3D,
+		/// 0x62.
+		/// </summary>
+		public static byte[] GetBytes(String src)
+		{
+			Regex r = new Regex(@"[=](?<bit1>[0-9a-fA-F])(?<bit2>[0-9a-fA-F])");
+			String str = Regex.Replace(src, "=\r\n", "");
+			Match idxm = r.Match(str);
+			int tidx = 0;
+			ArrayList arr = new ArrayList();
+
+			
+			while(idxm.Success)
+			{
+				String subsubstr = str.Substring(tidx, idxm.Index - tidx);
+				if(subsubstr != "")
+				{
+					byte[] tmparray = Encoding.ASCII.GetBytes(subsubstr);
+					foreach(byte x in tmparray)
+							arr.Add(x);
+				}
+
+				String tmpstr = idxm.Groups["bit1"].Value.ToString() +
+					idxm.Groups["bit2"].Value.ToString();
+				byte tmpbyte = Byte.Parse(tmpstr, System.Globalization.NumberStyles.AllowHexSpecifier);
+				arr.Add(tmpbyte);
+				// Every match is exactly three characters long, so copying resumes just after it.
+				tidx = idxm.Index + 3;
+				idxm = idxm.NextMatch();
+			}
+
+			if(tidx < str.Length)
+			{
+				String subsubstr = str.Substring(tidx, str.Length- tidx );
+				if(subsubstr != "")
+				{
+					byte[] tmparray = Encoding.ASCII.GetBytes(subsubstr);
+					foreach(byte x in tmparray)
+						arr.Add(x);
+				}
+			}
+
+
+			// Copies the collected bytes into an array in the order they were added.
+			byte[] ans = new byte[arr.Count];
+			int i = 0;
+			foreach(byte x in arr)
+			{
+				ans[i] = x;
+				i++;
+			}
+
+			return ans;
+		}
+
+
+	}
+}

@@ -1,0 +1,12 @@
+namespace TestWeb
+{
+	/// <summary>
+	/// Holds no data and has no behavior beyond construction.
+	/// </summary>
+	public class NewsBody
+	{
+		public NewsBody()
+		{
+		}
+	}
+}
