@@ -116,7 +116,7 @@ namespace NetNews
 			String tmp = "";
 			// NewsConnect must run first. getNews uses the same stream and then closes it. The
 			// text shown is the greeting plus the session transcript.
-			tmp += nntpc.NewsConnect("msnews.microsoft.com", 119);
+			tmp += nntpc.NewsConnect(System.Configuration.ConfigurationManager.AppSettings["NewsServer"], 119);
 			// Runs on the UI thread, so the window stops responding until the server has answered
 			// every command.
 			tmp += nntpc.getNews();

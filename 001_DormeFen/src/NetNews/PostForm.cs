@@ -191,7 +191,7 @@ namespace NetNews
 			TestWeb.NNTPClient net = new TestWeb.NNTPClient();
 			// Each post opens its own connection and runs connect, POST and QUIT in that order.
 			// Post needs the stream opened here. The greeting is ignored.
-			net.NewsConnect("msnews.microsoft.com", 119);
+			net.NewsConnect(System.Configuration.ConfigurationManager.AppSettings["NewsServer"], 119);
 			net.Post(content);
 			net.NewsDisconnect();
 		}

@@ -53,7 +53,7 @@ namespace TestWeb
 			catch(System.Exception ex)
 			{
 				messageString = ex.Message;
-				NewsDisconnect();
+				if(netNewsStream != null) NewsDisconnect();
 			}
 			return messageString;
 		}

@@ -85,7 +85,7 @@ namespace NetNews
 			string message = "";
 			// The greeting is read first. getNews sends GROUP and HEAD, then disconnects, so the
 			// client cannot be reused after this click.
-			message += nntpclient.NewsConnect("msnews.microsoft.com", 119);
+			message += nntpclient.NewsConnect(System.Configuration.ConfigurationManager.AppSettings["NewsServer"], 119);
 			message += nntpclient.getNews();
 			textBox1.AppendText(message);
 		}

@@ -113,7 +113,7 @@ namespace TestWeb
 			catch(Exception e)
 			{
 				retMessage = e.Message;
-				NewsDisconnect();
+				if(netNewsStream != null) NewsDisconnect();
 			}
 
 

@@ -74,7 +74,7 @@ namespace TestWeb
 				// Joining tmp's References with its own Message-ID gives its full ancestry. For
 				// example, "<a>" and "<b>" give "<a> <b>", and a reply whose References start
 				// "<a>" shares the same thread root. tmp must have both keys or ToString throws.
-				string concat = tmp.heads["References"].ToString() + " " + tmp.heads["Message-ID"].ToString();
+				string concat = (tmp.heads["References"].ToString() + " " + tmp.heads["Message-ID"].ToString()).Trim();
 			
 				string[] srcs = concat.Split(' ');
 				string[] dsts = a.heads["References"].ToString().Split(' ');

@@ -1,0 +1,47 @@
+using System;
+using System.IO;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+
+// Test helper: reads the news server directly, to check what the programs posted.
+static class Nntp
+{
+	public const string Server = "localhost";
+
+	/// <summary>Returns the raw head and body of the last article in the group, each line ending in CRLF.</summary>
+	public static string Last(string group, out string head, out string body)
+	{
+		using (TcpClient client = new TcpClient(Server, 119))
+		{
+			StreamReader reader = new StreamReader(client.GetStream(), Encoding.ASCII);
+			StreamWriter writer = new StreamWriter(client.GetStream(), Encoding.ASCII) { NewLine = "\r\n", AutoFlush = true };
+			reader.ReadLine();
+			writer.WriteLine("GROUP " + group);
+			string last = reader.ReadLine().Split(' ')[3];
+			writer.WriteLine("HEAD " + last);
+			head = Block(reader);
+			writer.WriteLine("BODY " + last);
+			body = Block(reader);
+			writer.WriteLine("QUIT");
+			return last;
+		}
+	}
+
+	static string Block(StreamReader reader)
+	{
+		if (!reader.ReadLine().StartsWith("2")) return "";
+		StringBuilder text = new StringBuilder();
+		for (string line = reader.ReadLine(); line != "."; line = reader.ReadLine())
+			text.Append(line).Append("\r\n");
+		return text.ToString();
+	}
+
+	/// <summary>Runs a private click handler of a form and returns the named text box's text.</summary>
+	public static string Click(object form, string handler, string textBox)
+	{
+		BindingFlags flags = BindingFlags.Instance | BindingFlags.NonPublic;
+		form.GetType().GetMethod(handler, flags).Invoke(form, new object[] { null, EventArgs.Empty });
+		return ((System.Windows.Forms.TextBox)form.GetType().GetField(textBox, flags).GetValue(form)).Text;
+	}
+}
