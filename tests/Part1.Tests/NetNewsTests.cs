@@ -24,14 +24,14 @@ public class NetNewsTests
 	public void BeforePostBuildsAnArticleThatPostReadsBack()
 	{
 		string subject = "投稿 " + Guid.NewGuid();
-		string post = new NewsArticle().BeforePost("佐藤", "sato@example.jp", "local.test", subject, ".点で始まる行\r\n本文");
+		string post = new NewsArticle().BeforePost("佐藤", "sato@example.jp", "microsoft.public.jp.excel", subject, ".点で始まる行\r\n本文");
 		TestWeb.NNTPClient client = new TestWeb.NNTPClient();
 		client.NewsConnect(Nntp.Server, 119);
 		client.Post(post);
 		client.NewsDisconnect();
 
 		string head, body;
-		Nntp.Last("local.test", out head, out body);
+		Nntp.Last("microsoft.public.jp.excel", out head, out body);
 		NewsArticle article = new NewsArticle(head, body);
 		Assert.Equal(subject, article.GetHeaderValue("Subject"));
 		Assert.Equal("\"佐藤\" <sato@example.jp>", article.GetHeaderValue("From"));

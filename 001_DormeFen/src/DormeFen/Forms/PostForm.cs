@@ -234,7 +234,7 @@ namespace DormeFen.Forms
 			// Each post opens its own connection and closes it afterwards; every reply is
 			// collected into msg and shown.
 			NNTPClient client=new NNTPClient();
-			msg+=client.NewsConnect("msnews.microsoft.com",119);
+			msg+=client.NewsConnect(System.Configuration.ConfigurationManager.AppSettings["NewsServer"],119);
 			msg+=client.Post(post);
 			msg+=client.NewsDisconnect();
 			MessageBox.Show(msg);

@@ -211,7 +211,7 @@ public class NNTPClient{
 			}
 			body = sr.ReadLine();
 			while(body!="."){
-				msg+=body+"\r\n";
+				msg+=(body.StartsWith("..")?body.Substring(1):body)+"\r\n";
 				body=sr.ReadLine();
 			}
 			// The terminating "." line is appended to msg as well.
@@ -316,7 +316,7 @@ public class NNTPClient{
 		//ニュースアーティクル（一記事分）
 		NewsArticle newsMsg=new NewsArticle(header,body);
 		//件名
-		msg += newsMsg.GetHeaderValue("Subject") +"\r\n";
+		msg += newsMsg.GetSubject() +"\r\n";
 		//ヘッダ
 		msg+=newsMsg.GetHeaders();
 		//取り出した本体。
@@ -357,7 +357,7 @@ public class NNTPClient{
 		articleDictionary.End=end;
 		MessageBox.Show(group + " " + max + " " + end);
 		//0件ではない限り
-		if(max!=end){
+		if(end>=max){
 			//指定範囲の記事のヘッダをくらってdictionaryに登録する
 			for(int i=max;i<=end;i++){
 				msg+=sendMessage("HEAD "+i);

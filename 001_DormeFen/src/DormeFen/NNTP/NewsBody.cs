@@ -24,11 +24,10 @@ namespace DormeFen.NNTP
 		}
 		public NewsBody(string body,string ct){
 			EBody=body;
+			DBody=body;
 			Regex r=new Regex("charset=[\"]?(?<charset>[-\\w]+)[\"]?[;$]?");
 			//content-typeのcharsetを取得
 			Match m=r.Match(ct);
-			// Without a charset in the content type, DBody is never set and GetDecodedBody returns
-			// null.
 			if(m.Success){
 				string charset=m.Groups["charset"].Value.ToString();
 				//encodeされた形の文字列をUTF8でバイト配列にする
