@@ -24,7 +24,7 @@ public class NetNewsTests
 	public void BeforePostBuildsAnArticleThatPostReadsBack()
 	{
 		string subject = "投稿 " + Guid.NewGuid();
-		string post = new NewsArticle().BeforePost("佐藤", "sato@example.jp", "microsoft.public.jp.excel", subject, ".点で始まる行\r\n本文");
+		string post = new NewsArticle().BeforePost("佐藤", "sato@example.jp", "microsoft.public.jp.excel", subject, "一行目です。\n.点で始まる二行目\n三行目");
 		TestWeb.NNTPClient client = new TestWeb.NNTPClient();
 		client.NewsConnect(Nntp.Server, 119);
 		client.Post(post);
@@ -35,7 +35,7 @@ public class NetNewsTests
 		NewsArticle article = new NewsArticle(head, body);
 		Assert.Equal(subject, article.GetHeaderValue("Subject"));
 		Assert.Equal("\"佐藤\" <sato@example.jp>", article.GetHeaderValue("From"));
-		Assert.StartsWith("..点で始まる行\r\n本文", article.GetBody());
+		Assert.StartsWith("一行目です。\r\n.点で始まる二行目\r\n三行目", article.GetBody());
 	}
 
 	[Fact]

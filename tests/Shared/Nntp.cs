@@ -9,7 +9,7 @@ static class Nntp
 {
 	public const string Server = "localhost";
 
-	/// <summary>Returns the raw head and body of the last article in the group, each line ending in CRLF.</summary>
+	/// <summary>Returns the raw head and body of the last article in the group, each line ending in CRLF, dot-stuffing removed.</summary>
 	public static string Last(string group, out string head, out string body)
 	{
 		using (TcpClient client = new TcpClient(Server, 119))
@@ -33,7 +33,7 @@ static class Nntp
 		if (!reader.ReadLine().StartsWith("2")) return "";
 		StringBuilder text = new StringBuilder();
 		for (string line = reader.ReadLine(); line != "."; line = reader.ReadLine())
-			text.Append(line).Append("\r\n");
+			text.Append(line.StartsWith("..") ? line.Substring(1) : line).Append("\r\n");
 		return text.ToString();
 	}
 

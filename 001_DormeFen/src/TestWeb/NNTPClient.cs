@@ -166,8 +166,8 @@ namespace TestWeb
 						messageString = sr.ReadLine();
 						while(messageString != ".")
 						{
-							// Lines are kept as received, without removing a doubled leading dot.
-							tmp += messageString + "\r\n";
+							// A doubled leading dot is the server's stuffing and is removed.
+							tmp += (messageString.StartsWith("..") ? messageString.Substring(1) : messageString) + "\r\n";
 							messageString = sr.ReadLine();
 						}
 						tmp += messageString + "\r\n";

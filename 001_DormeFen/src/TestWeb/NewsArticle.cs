@@ -105,7 +105,7 @@ namespace TestWeb
 			//"."で始まる行は"."を重ねる
 			if(strBody.StartsWith("."))
 				strBody = "." + strBody;
-			strBody = strBody.Replace("\r\n.", "\r\n..");
+			strBody = strBody.Replace("\n.", "\n..");
 
 			DateTime DT = DateTime.Now;
 			String strDate = DT.ToString("ddd, dd MMM yyyy HH':'mm':'ss zzz",
