@@ -129,6 +129,8 @@ public class DormeFenTests
 		Field<TextBox>(form, "txtGroups").Text = Group;
 		Field<TextBox>(form, "txtSubject").Text = subject;
 		Field<TextBox>(form, "txtBody").Text = ".点で始まる行\n二行目";
+		Nntp.Unreachable(() => Handle(form, "btnPostArticle_Click", EventArgs.Empty));
+		Assert.False(form.IsDisposed);
 		Handle(form, "btnPostArticle_Click", EventArgs.Empty);
 
 		NewsArticle article = LastArticle();
@@ -198,5 +200,10 @@ public class DormeFenTests
 		Assert.Contains("\r\n430 ", client.GetBody("<missing@example.jp>", out body));
 		Assert.Equal("", body);
 		client.NewsDisconnect();
+
+		NNTPClient cut = new NNTPClient();
+		cut.NewsConnect(Nntp.Server, Nntp.CutOff("222 1 <x@y> body\r\n一行目\r\n"));
+		Assert.StartsWith("BODY 1\r\n222 1 <x@y> body\r\n", cut.GetBody("1", out body));
+		Assert.Equal("", body);
 	}
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using TestWeb;
 using Xunit;
 
@@ -44,5 +45,28 @@ public class NetNewsTests
 		string reply = new TestWeb.NNTPClient().NewsConnect(Nntp.Server, 1);
 		Assert.DoesNotContain("200", reply);
 		Assert.NotEqual("", reply);
+
+		string text = null;
+		Nntp.Unreachable(() => text = Nntp.Click(new NetNews.Form1(), "button1_Click", "textBox1"));
+		Assert.DoesNotContain("211", text);
+		Assert.NotEqual("", text);
+	}
+
+	[Fact]
+	public void RepeatedAndLowerCaseHeadersAreRead()
+	{
+		NewsArticle article = new NewsArticle("Subject: first\r\nSubject: second\r\ncontent-type: text/plain; charset=iso-2022-jp\r\n", "\u001b$BJV?.$G$9\u001b(B\r\n");
+		Assert.Equal("first", article.GetHeaderValue("Subject"));
+		Assert.Equal("返信です\r\n", article.GetBody());
+	}
+
+	[Fact]
+	public void AReplyCutOffBeforeItsEndGivesAnEmptyResult()
+	{
+		TestWeb.NNTPClient client = new TestWeb.NNTPClient();
+		client.NewsConnect(Nntp.Server, Nntp.CutOff("221 1 <x@y> head\r\nSubject: a\r\n"));
+		BindingFlags flags = BindingFlags.Instance | BindingFlags.NonPublic;
+		typeof(TestWeb.NNTPClient).GetMethod("sendMessage", flags).Invoke(client, new object[] { "HEAD 1" });
+		Assert.Equal("", typeof(TestWeb.NNTPClient).GetMethod("getMultiMessage", flags).Invoke(client, null));
 	}
 }

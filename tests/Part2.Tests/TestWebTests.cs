@@ -1,6 +1,7 @@
 using System;
 using System.Reflection;
 using System.Text.RegularExpressions;
+using System.Threading;
 using TestWeb;
 using Xunit;
 
@@ -62,8 +63,12 @@ public class TestWebTests
 		tree.ConnectTree(other);
 		tree.ConnectTree(reply);
 
+		Article deeper = new Article("d", "<deeper@x>", "<root@x> <reply@x>", "Re: Re: thread");
+		tree.ConnectTree(deeper);
+
 		Assert.Same(reply, root.child);
 		Assert.Same(other, root.brother);
+		Assert.Same(deeper, reply.child);
 		Assert.Equal("スレッド", reply.getSubject(reply.getValue("Subject")));
 		Assert.Equal("返信です", reply.getBody("\u001b$BJV?.$G$9\u001b(B"));
 		Assert.Contains("Message-ID : <reply@x>\r\n", reply.getAllHeads());
@@ -84,6 +89,15 @@ public class TestWebTests
 		typeof(NNTPClient).GetMethod("sendMessage", flags).Invoke(client, new object[] { "HEAD <missing@example.jp>" });
 		Assert.Equal("", typeof(NNTPClient).GetMethod("getMultiMessage", flags).Invoke(client, null));
 		client.NewsDisconnect();
+
+		NNTPClient cut = new NNTPClient();
+		cut.NewsConnect(Nntp.Server, Nntp.CutOff("221 1 <x@y> head\r\nSubject: a\r\n"));
+		typeof(NNTPClient).GetMethod("sendMessage", flags).Invoke(cut, new object[] { "HEAD 1" });
+		object result = null;
+		Thread read = new Thread(() => result = typeof(NNTPClient).GetMethod("getMultiMessage", flags).Invoke(cut, null)) { IsBackground = true };
+		read.Start();
+		Assert.True(read.Join(10000), "getMultiMessage did not return");
+		Assert.Equal("", result);
 	}
 
 	[Fact]
@@ -92,5 +106,10 @@ public class TestWebTests
 		string reply = new NNTPClient().NewsConnect(Nntp.Server, 1);
 		Assert.DoesNotContain("200", reply);
 		Assert.NotEqual("", reply);
+
+		string text = null;
+		Nntp.Unreachable(() => text = Nntp.Click(new NetNews.Form1(), "button1_Click", "textBox1"));
+		Assert.DoesNotContain("211", text);
+		Assert.NotEqual("", text);
 	}
 }

@@ -115,11 +115,12 @@ namespace NetNews
 
 			String tmp = "";
 			// NewsConnect must run first. getNews uses the same stream and then closes it. The
-			// text shown is the greeting plus the session transcript.
+			// text shown is the greeting plus the session transcript, or the reason it failed.
 			tmp += nntpc.NewsConnect(System.Configuration.ConfigurationManager.AppSettings["NewsServer"], 119);
 			// Runs on the UI thread, so the window stops responding until the server has answered
 			// every command.
-			tmp += nntpc.getNews();
+			if(tmp.StartsWith("20"))
+				tmp += nntpc.getNews();
 
 			textBox1.AppendText(tmp);
 		}

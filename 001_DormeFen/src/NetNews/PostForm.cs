@@ -190,8 +190,14 @@ namespace NetNews
 			//投稿
 			TestWeb.NNTPClient net = new TestWeb.NNTPClient();
 			// Each post opens its own connection and runs connect, POST and QUIT in that order.
-			// Post needs the stream opened here. The greeting is ignored.
-			net.NewsConnect(System.Configuration.ConfigurationManager.AppSettings["NewsServer"], 119);
+			// Post needs the stream opened here. Without a greeting nothing is sent and the
+			// failure is shown.
+			String greeting = net.NewsConnect(System.Configuration.ConfigurationManager.AppSettings["NewsServer"], 119);
+			if(!greeting.StartsWith("20"))
+			{
+				MessageBox.Show(greeting);
+				return;
+			}
 			net.Post(content);
 			net.NewsDisconnect();
 		}

@@ -53,7 +53,7 @@ namespace TestWeb
 			catch(System.Exception ex)
 			{
 				messageString = ex.Message;
-				if(netNewsStream != null) NewsDisconnect();
+				if(netNewsStream != null) NewsDisconnect(); else netNewsSocket.Close();
 			}
 			return messageString;
 		}
@@ -85,10 +85,11 @@ namespace TestWeb
 		//投稿の下準備
 		public void Post(String post)
 		{
-			// The server has to accept POST before the article is sent. Both replies are read and
-			// discarded.
+			// The server has to accept POST with 340 before the article is sent. Both replies are
+			// read and discarded.
 			sendMessage("POST");
 			String mes = getMessage();
+			if(!mes.StartsWith("340")) return;
 			sendNewsArticle(post);
 			mes = getMessage();
 		}
@@ -149,8 +150,8 @@ namespace TestWeb
 				messageString = sr.ReadLine();
 				tmp = messageString + "\r\n";
 				// The first three characters are the status code. 4xx and 5xx replies have no text
-				// block and give an empty result. Any other code reads lines up to the lone "."
-				// and includes that line.
+				// block and give an empty result, and so does a reply that cannot be read to its
+				// end. Any other code reads lines up to the lone "." and includes that line.
 				int resint = Int32.Parse(tmp.Substring(0,3));
 				switch(resint/100)
 				{
@@ -166,6 +167,8 @@ namespace TestWeb
 						messageString = sr.ReadLine();
 						while(messageString != ".")
 						{
+							//"."の前に切れた
+							if(messageString == null) throw new EndOfStreamException();
 							// A doubled leading dot is the server's stuffing and is removed.
 							tmp += (messageString.StartsWith("..") ? messageString.Substring(1) : messageString) + "\r\n";
 							messageString = sr.ReadLine();
@@ -175,9 +178,9 @@ namespace TestWeb
 				}
             
 			}
-			catch(System.Exception ex)
+			catch(System.Exception)
 			{
-				tmp += ex.Message + "\r\n";
+				tmp = "";
 			}
 			return tmp;
 		}
@@ -227,6 +230,8 @@ namespace TestWeb
 			con += sendMessage("GROUP " + groupname);
 			String responseString = getMessage();
 			con += responseString;
+			//グループが無い時など
+			if(!responseString.StartsWith("211")) return con + NewsDisconnect();
 
 			//最後の記事を読む
 			Int32 endnum = Int32.Parse(responseString.Split(' ')[3]);

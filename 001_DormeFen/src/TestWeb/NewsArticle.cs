@@ -163,14 +163,20 @@ namespace TestWeb
 
 			// The body was read as UTF-8 and is turned back into UTF-8 bytes, then decoded with
 			// the named charset. Iso-2022-jp text is 7-bit, so this round trip keeps its bytes. An
-			// unknown charset name makes GetEncoding throw.
+			// unknown charset name leaves the body as read.
 			Regex r = new Regex(@"charset=[""]?(?<charset>[-\w]+)[""]?[;$]?");
 			Match m = r.Match(ct);
 			if(m.Success)
 			{
 				string from = m.Groups["charset"].Value.ToString();
 				byte[] tmpbyte = Encoding.UTF8.GetBytes(body);
-				body = Encoding.GetEncoding(from).GetString(tmpbyte);
+				try
+				{
+					body = Encoding.GetEncoding(from).GetString(tmpbyte);
+				}
+				catch(ArgumentException)
+				{
+				}
 			}
 		}
 

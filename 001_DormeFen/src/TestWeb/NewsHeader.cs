@@ -12,8 +12,8 @@ namespace TestWeb
 	public class NewsHeader
 	{
 		/// <summary>
-		/// Hashtable keys are case-sensitive, and GetHeaders lists them in hash order, not the
-		/// received order.
+		/// Parsed header names are looked up without regard to case, and GetHeaders lists them in
+		/// hash order, not the received order.
 		/// </summary>
 		private Hashtable headers;
 		private DateTime Date;
@@ -29,10 +29,10 @@ namespace TestWeb
 		/// <param name="h">受信したヘッダー文字列</param>
 		public NewsHeader(String h)
 		{
-			headers = new Hashtable();
+			headers = new Hashtable(StringComparer.OrdinalIgnoreCase);
 
-			//スペースや改行を削除
-			String str = Regex.Replace(h, "\r\n[\\s]+", "");
+			//折り返しの改行を削除
+			String str = Regex.Replace(h, "\r\n(?=[ \t])", "");
 
 			// Only lines of the form "Key: value" with exactly one space after the colon are
 			// taken.
@@ -43,9 +43,8 @@ namespace TestWeb
 			{
 				string key = m.Groups["key"].Value.ToString();
 				string val = m.Groups["value"].Value.ToString();
-				// Hashtable.Add throws on a duplicate key, so a repeated header name stops the
-				// constructor.
-				headers.Add(key, val);
+				// A repeated header name keeps its first value.
+				if(!headers.ContainsKey(key)) headers.Add(key, val);
 			}
 
 			if(ContainsKey("Subject"))
@@ -119,21 +118,31 @@ namespace TestWeb
 				m.Success;
 				m = m.NextMatch())
 			{
-			//やるたびに見つかった場所のスタート位置、終了位置から求める。
-				str += src.Substring(i, m.Index - i);
+			//やるたびに見つかった場所のスタート位置、終了位置から求める。encoded-word同士の間の空白は除く。
+				if(i == 0 || src.Substring(i, m.Index - i).Trim(' ', '\t') != "")
+					str += src.Substring(i, m.Index - i);
 
 				string enc = m.Groups["enc"].ToString();
 				string form = m.Groups["form"].ToString();
 				string ssrc = m.Groups["src"].ToString();
-				if(form == "B")
+				try
 				{
-					byte[] tmparray1 = Convert.FromBase64String(ssrc);
-					str += Encoding.GetEncoding(enc).GetString(tmparray1);
+					if(form == "B")
+					{
+						byte[] tmparray1 = Convert.FromBase64String(ssrc);
+						str += Encoding.GetEncoding(enc).GetString(tmparray1);
+					}
+					else if(form == "Q")
+					{
+						//Q形式では"_"が空白
+						byte[] tmparray1 = QuotedPrintable.GetBytes(ssrc.Replace('_', ' '));
+						str += Encoding.GetEncoding(enc).GetString(tmparray1);
+					}
 				}
-				else if(form == "Q")
+				catch(ArgumentException)
 				{
-					byte[] tmparray1 = QuotedPrintable.GetBytes(ssrc);
-					str += Encoding.GetEncoding(enc).GetString(tmparray1);
+					//知らない文字コードはそのまま
+					str += m.Value;
 				}
 				// i marks the end of the last match, so the text between matches is copied exactly
 				// once.
@@ -166,7 +175,8 @@ namespace TestWeb
 		public bool SetDate(String date)
 		{
 			// Rewrites "+0900" as "+09:00" because the "zzz" parse needs the colon. If there is no
-			// match, for example a named zone, it returns false and Date keeps its default.
+			// match, for example a named zone, or the date does not parse, it returns false and
+			// Date keeps its default.
 			Regex r = new Regex(@"(?<forward>\w{3}, \d{1,2} \w{3} \d{4} \d{2}:\d{2}:\d{2} [+-])(?<h>\d{2})(?<m>\d{2})");
 			Match m = r.Match(date);
 			if(m.Success)
@@ -175,22 +185,23 @@ namespace TestWeb
 				string h = m.Groups["h"].Value.ToString();
 				string mi = m.Groups["m"].Value.ToString();
 				string keek = forward + h + ":" + mi;
-				Date = DateTime.ParseExact(keek,
+				return DateTime.TryParseExact(keek,
 					"ddd, d MMM yyyy HH':'mm':'ss zzz",
-					DateTimeFormatInfo.InvariantInfo
+					DateTimeFormatInfo.InvariantInfo,
+					DateTimeStyles.None, out Date
 					);
-				return true;
 			}
 			return false;
 		}
 
 		#endregion
 		/// <summary>
-		/// Date is a struct and is never null. When no Date header was parsed, it prints DateTime's
-		/// default value.
+		/// When no Date header was parsed, Date keeps its default value and a message says so.
 		/// </summary>
 		public String GetDate()
 		{
+			if(Date == DateTime.MinValue)
+				return "時刻が指定されていません。";
 			try
 			{
 				String date = Date.ToString("yyyy'年'MM'月'dd'日' HH':'mm':'ss", System.Globalization.DateTimeFormatInfo.CurrentInfo);

@@ -84,9 +84,10 @@ namespace NetNews
 			NNTPClient nntpclient = new NNTPClient();
 			string message = "";
 			// The greeting is read first. getNews sends GROUP and HEAD, then disconnects, so the
-			// client cannot be reused after this click.
+			// client cannot be reused after this click. Without a greeting the failure is shown.
 			message += nntpclient.NewsConnect(System.Configuration.ConfigurationManager.AppSettings["NewsServer"], 119);
-			message += nntpclient.getNews();
+			if(message.StartsWith("20"))
+				message += nntpclient.getNews();
 			textBox1.AppendText(message);
 		}
 

@@ -14,10 +14,10 @@ namespace TestWeb
 
 		public NewsHeader(string h)
 		{
-			headers = new Hashtable();
-			// Folded lines are unfolded by removing CRLF and all following whitespace, so
-			// "Subject: a\r\n b" becomes "Subject: ab".
-			string h2e = Regex.Replace(h, "\r\n[\\s]+", "");
+			headers = new Hashtable(StringComparer.OrdinalIgnoreCase);
+			// Folded lines are unfolded by removing the CRLF before the whitespace, so
+			// "Subject: a\r\n b" becomes "Subject: a b".
+			string h2e = Regex.Replace(h, "\r\n(?=[ \t])", "");
 			// A key must be followed by a colon and one space. The value runs to the next CR.
 			Regex reg1 = new Regex("(?<key>[-\\w]+): (?<value>[^\r]+)\r\n");
 			Match m;
@@ -27,8 +27,9 @@ namespace TestWeb
 			{
 				string key = m.Groups["key"].Value.ToString();
 				string value = m.Groups["value"].Value.ToString();
-				// Hashtable.Add throws on a repeated header name. Keys are case-sensitive.
-				headers.Add(key, value);
+				// A repeated header name keeps its first value. Keys ignore case.
+				if(!headers.ContainsKey(key))
+					headers.Add(key, value);
 				m = m.NextMatch();
 			}
 
@@ -77,7 +78,7 @@ namespace TestWeb
 
 		/// <summary>
 		/// Decodes each B or Q encoded word and keeps the text around them, so "Re: =?...?=" keeps
-		/// its "Re: ". An unknown charset name throws.
+		/// its "Re: ". A word in an unknown charset is kept as it is.
 		/// </summary>
 		public string GetSubjectCode(string src)
 		{
@@ -91,22 +92,32 @@ namespace TestWeb
 			avail = 0;
 			while(mt.Success == true)
 			{
-				ret += src.Substring(avail, mt.Index - avail);
+				// encoded-word 同士の間の空白は除く
+				if(avail == 0 || src.Substring(avail, mt.Index - avail).Trim(' ', '\t') != "")
+					ret += src.Substring(avail, mt.Index - avail);
 
 
 				string enc = mt.Groups["enc"].ToString();
 				string form = mt.Groups["form"].ToString();
 				string s = mt.Groups["src"].ToString();
 	
-				if(form == "B")
+				try
 				{
-					byte[] base64 = Convert.FromBase64String(s);
-					ret += System.Text.Encoding.GetEncoding(enc).GetString(base64);
+					if(form == "B")
+					{
+						byte[] base64 = Convert.FromBase64String(s);
+						ret += System.Text.Encoding.GetEncoding(enc).GetString(base64);
+					}
+					else if(form == "Q")
+					{
+						// Q 形式では "_" が空白
+						byte[] qp = QuotedPrintable.GetBytes(s.Replace('_', ' '));
+						ret += System.Text.Encoding.GetEncoding(enc).GetString(qp);
+					}
 				}
-				else if(form == "Q")
+				catch(ArgumentException)
 				{
-					byte[] qp = QuotedPrintable.GetBytes(s);
-					ret += System.Text.Encoding.GetEncoding(enc).GetString(qp);
+					ret += mt.Value;
 				}
 				
 				avail = mt.Index + mt.Length;

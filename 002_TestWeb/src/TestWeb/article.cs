@@ -117,7 +117,8 @@ namespace TestWeb
 				}
 				else if(form == "Q")
 				{
-					byte[] qp = QuotedPrintable.GetBytes(s);
+					// Q 形式では "_" が空白
+					byte[] qp = QuotedPrintable.GetBytes(s.Replace('_', ' '));
 					ret += System.Text.Encoding.GetEncoding(enc).GetString(qp);
 				}
 				mt = mt.NextMatch();

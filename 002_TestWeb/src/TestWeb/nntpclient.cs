@@ -113,7 +113,7 @@ namespace TestWeb
 			catch(Exception e)
 			{
 				retMessage = e.Message;
-				if(netNewsStream != null) NewsDisconnect();
+				if(netNewsStream != null) NewsDisconnect(); else netNewsSocket.Close();
 			}
 
 
@@ -158,8 +158,10 @@ namespace TestWeb
 		public void Post()
 		{
 			sendMessage("POST");	// POST の発声
-			// The replies to POST and to the article are read but not checked.
-			getMessage();
+			// The article is sent only when the server accepts POST with 340; its reply is read
+			// but not checked.
+			if(!getMessage().StartsWith("340"))
+				return;
 
 			sendNewsArticle();
 
@@ -226,8 +228,8 @@ namespace TestWeb
 				retMessage = line + "\r\n";
 
 				// The first three characters are the status code. On 4xx or 5xx no data block
-				// follows and the result is empty. Otherwise lines are read up to the lone "."
-				// line, which is included.
+				// follows and the result is empty, as it is when the reply cannot be read to its
+				// end. Otherwise lines are read up to the lone "." line, which is included.
 				System.Int32 code = Int32.Parse(retMessage.Substring(0,3));
 				switch(code / 100)
 				{
@@ -240,6 +242,9 @@ namespace TestWeb
 						line = streamReader.ReadLine();
 						while(line != ".")
 						{
+							// "." の前に接続が切れた
+							if(line == null)
+								throw new EndOfStreamException();
 							retMessage = retMessage + line + "\r\n";
 							line = streamReader.ReadLine();
 						}
@@ -248,9 +253,9 @@ namespace TestWeb
 						break;
 				}
 			}
-			catch(Exception e)
+			catch(Exception)
 			{
-				retMessage = retMessage + e.Message + "\r\n";
+				retMessage = "";
 			}
 			
 			return	retMessage;
@@ -311,6 +316,9 @@ namespace TestWeb
 			string line;
 			line = getMessage();
 			message += line;
+			// グループが無い時など
+			if(!line.StartsWith("211"))
+				return message + NewsDisconnect();
 
 			string[] linelist = line.Split(new char[] { ' ' });
 

@@ -79,9 +79,9 @@ namespace TestWeb
 				string[] srcs = concat.Split(' ');
 				string[] dsts = a.heads["References"].ToString().Split(' ');
 
-				// A different thread root moves on to the next sibling, or appends the article as
-				// the last sibling.
-				if(srcs[0] != dsts[0])
+				// When tmp is not the ancestor at this depth of the article's References, it moves on
+				// to the next sibling, or appends the article as the last sibling.
+				if(srcs.Length > dsts.Length || srcs[srcs.Length - 1] != dsts[srcs.Length - 1])
 				{
 					if(tmp.brother == null)
 					{
@@ -95,8 +95,8 @@ namespace TestWeb
 
 				for(int i = 0; i < srcs.Length; i++)
 				{
-					// Either way, the article becomes tmp's first child, or the last sibling of
-					// that child.
+					// A direct reply becomes tmp's first child, or the last sibling of that child. A
+					// deeper reply is placed the same way among tmp's children.
 					if(i == srcs.Length - 1)
 					{
 						if(srcs.Length == dsts.Length)
@@ -121,7 +121,9 @@ namespace TestWeb
 							}
 							else
 							{
-								ConnectTree(a, tmp.child);
+								ArticleTree children = new ArticleTree();
+								children.threadArticle = tmp.child;
+								children.ConnectTree(a);
 								return;
 							}
 						}

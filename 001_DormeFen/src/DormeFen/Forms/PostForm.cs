@@ -235,6 +235,8 @@ namespace DormeFen.Forms
 			// collected into msg and shown.
 			NNTPClient client=new NNTPClient();
 			msg+=client.NewsConnect(System.Configuration.ConfigurationManager.AppSettings["NewsServer"],119);
+			//繋げなかったら送らずに知らせて、書いた記事はこのウィンドウに残します
+			if(msg=="not connected"){MessageBox.Show(msg);return;}
 			msg+=client.Post(post);
 			msg+=client.NewsDisconnect();
 			MessageBox.Show(msg);

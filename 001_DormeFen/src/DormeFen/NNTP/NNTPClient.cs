@@ -72,8 +72,8 @@ public class NNTPClient{
 		netNewsSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 		//戻り値用
 		string msg = "";
-		// Any failure in lookup or connect returns "not connected" with netNewsStream still null,
-		// so no command can be sent afterwards.
+		// Any failure in lookup or connect closes the socket and returns "not connected" with
+		// netNewsStream still null, so no command can be sent afterwards.
 		try{
 			//サーバ名を与えて、IPV4アドレスを持ってくる
 			IPAddress serverIP = Dns.GetHostByName(serverName).AddressList[0];
@@ -85,6 +85,7 @@ public class NNTPClient{
 			netNewsStream = new NetworkStream(netNewsSocket);
 		} catch (Exception){
 			//繋げなかったはダメだよ
+			netNewsSocket.Close();
 			msg="not connected";
 			return msg;
 		}
@@ -140,10 +141,12 @@ public class NNTPClient{
 	public string Post(string post){
 		string msg="";
 		msg+=sendMessage("POST");
-		msg+=getMessage();
-		// The article is sent as ASCII only after the server's reply to POST; characters outside
-		// ASCII become '?', so the text must already be 7-bit. The final reply comes only after
-		// the article's closing "." line.
+		string reply=getMessage();
+		msg+=reply;
+		// The article is sent as ASCII only after the server accepts POST with 340; characters
+		// outside ASCII become '?', so the text must already be 7-bit. The final reply comes only
+		// after the article's closing "." line.
+		if(!reply.StartsWith("340"))return msg;
 		msg+=sendNewsArticle(post);
 		msg+=getMessage();
 		return msg;
@@ -211,6 +214,8 @@ public class NNTPClient{
 			}
 			body = sr.ReadLine();
 			while(body!="."){
+				//終わりの"."の前に切れた
+				if(body==null)throw new EndOfStreamException();
 				msg+=(body.StartsWith("..")?body.Substring(1):body)+"\r\n";
 				body=sr.ReadLine();
 			}
@@ -218,6 +223,8 @@ public class NNTPClient{
 			msg+=body+"\r\n";
 		} catch(Exception ex) {
 			input = input + ex.Message + "\r\n";
+			//読みかけの本体は使いません
+			msg="";
 		}
 		return input;
 	}
@@ -291,6 +298,8 @@ public class NNTPClient{
 		msg += sendMessage("GROUP " + group);
 		string gmsg = getMessage();
 		msg += gmsg;
+		//グループが無い時など
+		if(!gmsg.StartsWith("211"))return msg;
 		string[] ssrc;
 		string smsg=gmsg;
 		char[] charVar={' '};
@@ -341,6 +350,8 @@ public class NNTPClient{
 		string smsg="";
 		msg+=sendMessage("GROUP "+group);
 		smsg+=getMessage();
+		//グループが無い時など
+		if(!smsg.StartsWith("211"))return msg+smsg;
 		string[] ssrc;
 		char[] charVar={' '};
 		ssrc=smsg.Split(charVar);

@@ -32,8 +32,10 @@ namespace DormeFen.NNTP
 				string charset=m.Groups["charset"].Value.ToString();
 				//encodeされた形の文字列をUTF8でバイト配列にする
 				Byte[] bB=Encoding.UTF8.GetBytes(EBody);
-				//そのバイト配列を指定された文字コードで文字列に戻す
-				DBody=Encoding.GetEncoding(charset).GetString(bB);
+				//そのバイト配列を指定された文字コードで文字列に戻す、知らない文字コードならそのまま
+				try{
+					DBody=Encoding.GetEncoding(charset).GetString(bB);
+				} catch(ArgumentException){}
 			}
 		}
 

@@ -66,10 +66,11 @@ namespace DormeFen.NNTP
 		/// </summary>
 		/// <param name="h">ポストされた記事の文字列</param>
 		public NewsHeader(string h){
-			headers=new System.Collections.Hashtable();
-			// Unfolds wrapped headers: a CRLF plus the whitespace after it is removed, so
-			// "Subject: ab\r\n cd\r\n" becomes "Subject: abcd\r\n".
-			string src=Regex.Replace(h,"\r\n[\\s]+","");
+			//ヘッダ名の大文字小文字は区別しません
+			headers=new System.Collections.Hashtable(StringComparer.OrdinalIgnoreCase);
+			// Unfolds wrapped headers: a CRLF followed by whitespace is removed, so
+			// "Subject: ab\r\n cd\r\n" becomes "Subject: ab cd\r\n".
+			string src=Regex.Replace(h,"\r\n(?=[ \t])","");
 			// A header is only picked up when written as "Name: value" and ended by CRLF; a last
 			// line without CRLF is not matched.
 			Regex rep=new Regex("(?<key>[-\\w]+): (?<value>[^\r]+)\r\n");
@@ -146,19 +147,24 @@ namespace DormeFen.NNTP
 			int MatchEnd=0;
 			//マッチする部分がある限りループ
 			for(;m.Success;m=m.NextMatch()){
-				//読み飛ばす部分はそのまま挿入
-				sDecodedSubject+=src.Substring(MatchEnd,m.Index-MatchEnd);
+				//読み飛ばす部分はそのまま挿入、ただしencoded-word同士の間の空白は除く
+				if(MatchEnd==0||src.Substring(MatchEnd,m.Index-MatchEnd).Trim(' ','\t')!="")sDecodedSubject+=src.Substring(MatchEnd,m.Index-MatchEnd);
 				//charsetならcharset,B暗号化かQ暗号化かの形式,暗号化された文
 				string enc=m.Groups["enc"].ToString(),form=m.Groups["form"].ToString(),bSrc=m.Groups["src"].ToString();
 				//テキストにしたバイトストリーム
-				if(form=="B"){
-					// Bad Base64 throws FormatException and an unknown charset name throws from
-					// GetEncoding; neither is caught here.
-					byte[] bSubject=Convert.FromBase64String(bSrc);
-					sDecodedSubject+=Encoding.GetEncoding(enc).GetString(bSubject);
-				} else if(form=="Q"){
-					byte[] bSubject=QuotedPrintable.GetBytes(bSrc);
-					sDecodedSubject+=Encoding.GetEncoding(enc).GetString(bSubject);
+				try{
+					if(form=="B"){
+						// Bad Base64 throws FormatException, which is not caught here; an unknown
+						// charset name leaves the encoded word as it is.
+						byte[] bSubject=Convert.FromBase64String(bSrc);
+						sDecodedSubject+=Encoding.GetEncoding(enc).GetString(bSubject);
+					} else if(form=="Q"){
+						//Q形式では"_"が空白
+						byte[] bSubject=QuotedPrintable.GetBytes(bSrc.Replace('_',' '));
+						sDecodedSubject+=Encoding.GetEncoding(enc).GetString(bSubject);
+					}
+				} catch(ArgumentException){
+					sDecodedSubject+=m.Value;
 				}
 				//もう一度読みます
 				MatchEnd=m.Index+m.Length;
@@ -232,10 +238,8 @@ namespace DormeFen.NNTP
 				string min=m.Groups["m"].Value.ToString();
 				//時差の部分をコロン区切りにしてる
 				string af=forward+h+":"+min;
-				//時差修正
-				Date=DateTime.ParseExact(af,"ddd, d MMM yyyy HH':'mm':'ss zzz",DateTimeFormatInfo.InvariantInfo);
-				//うまくいけばtrueを
-				return true;
+				//時差修正、うまくいけばtrueを
+				return DateTime.TryParseExact(af,"ddd, d MMM yyyy HH':'mm':'ss zzz",DateTimeFormatInfo.InvariantInfo,DateTimeStyles.None,out Date);
 			} else {
 				//うまくいかなければfalseを
 				return false;
@@ -261,6 +265,8 @@ namespace DormeFen.NNTP
 		/// </summary>
 		/// <returns></returns>
 		public string GetDate(){
+			//Dateヘッダが無いか読めなかった
+			if(Date==DateTime.MinValue)return "時刻が指定されていません。";
 			try{
 				string dateSchars=Date.ToString("yyyy'年'MM'月'dd'日' HH'時'mm'分'ss'秒'",DateTimeFormatInfo.CurrentInfo);
 				return dateSchars;
