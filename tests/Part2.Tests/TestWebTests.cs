@@ -94,9 +94,9 @@ public class TestWebTests
 		cut.NewsConnect(Nntp.Server, Nntp.CutOff("221 1 <x@y> head\r\nSubject: a\r\n"));
 		typeof(NNTPClient).GetMethod("sendMessage", flags).Invoke(cut, new object[] { "HEAD 1" });
 		object result = null;
-		Thread read = new Thread(() => result = typeof(NNTPClient).GetMethod("getMultiMessage", flags).Invoke(cut, null)) { IsBackground = true };
+		Thread read = new Thread(() => { result = typeof(NNTPClient).GetMethod("getMultiMessage", flags).Invoke(cut, null); cut.NewsDisconnect(); }) { IsBackground = true };
 		read.Start();
-		Assert.True(read.Join(10000), "getMultiMessage did not return");
+		Assert.True(read.Join(10000), "the cut-off reply was waited on for ever");
 		Assert.Equal("", result);
 	}
 

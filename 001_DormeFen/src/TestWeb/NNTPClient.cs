@@ -116,8 +116,9 @@ namespace TestWeb
 			StreamReader sr = new StreamReader(netNewsStream, Encoding.UTF8);
 			String messageString = "", tmp = "";
 
-			// Busy-waits until the server has sent something, then reads exactly one line.
-			while(!netNewsStream.DataAvailable)
+			// Busy-waits until the server has sent something or closed the connection, then reads
+			// exactly one line.
+			while(!netNewsSocket.Poll(0, SelectMode.SelectRead))
 				Thread.Sleep(0);
 
 
@@ -141,7 +142,7 @@ namespace TestWeb
 			StreamReader sr = new StreamReader(netNewsStream, Encoding.UTF8);
 			String messageString = "", tmp = "";
 
-			while(!netNewsStream.DataAvailable)
+			while(!netNewsSocket.Poll(0, SelectMode.SelectRead))
 				Thread.Sleep(0);
 
 

@@ -192,9 +192,9 @@ namespace TestWeb
 			string line = "";
 			string retMessage = "";
 
-			// This busy-waits with no timeout. It returns only once data is available, blocking
-			// the caller until then.
-			while(netNewsStream.DataAvailable == false)
+			// This busy-waits with no timeout. It returns only once data is available or the
+			// connection is closed, blocking the caller until then.
+			while(netNewsSocket.Poll(0, SelectMode.SelectRead) == false)
 				Thread.Sleep(0);
 
 			try
@@ -218,7 +218,7 @@ namespace TestWeb
 			string line = "";
 			string retMessage = "";
 
-			while(netNewsStream.DataAvailable == false)
+			while(netNewsSocket.Poll(0, SelectMode.SelectRead) == false)
 				Thread.Sleep(0);
 
 			try

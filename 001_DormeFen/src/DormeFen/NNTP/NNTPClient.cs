@@ -174,8 +174,9 @@ public class NNTPClient{
 		string msg = "";
 		string input="";
 		//待ち
-		while(!netNewsStream.DataAvailable){
-			// Busy-waits with no timeout until the server has sent something.
+		while(!netNewsSocket.Poll(0,SelectMode.SelectRead)){
+			// Busy-waits with no timeout until the server has sent something or closed the
+			// connection.
 			System.Threading.Thread.Sleep(0);
 		}
 		try{//受け取る
@@ -200,7 +201,7 @@ public class NNTPClient{
 		//本体出すための文字列
 		msg="";
 		string input="";
-		while(!netNewsStream.DataAvailable)System.Threading.Thread.Sleep(0);
+		while(!netNewsSocket.Poll(0,SelectMode.SelectRead))System.Threading.Thread.Sleep(0);
 		try{//うるさいので省略
 			body = sr.ReadLine();
 			input = body + "\r\n";
