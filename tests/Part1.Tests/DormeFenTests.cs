@@ -86,6 +86,10 @@ public class DormeFenTests
 		Assert.Same(nodes.GetNewsArticleNode(Root), nodes.GetNewsArticleNode(Reply).Parent);
 		Assert.Null(nodes.GetNewsArticleNode("<cancelled.seed@localdomain>"));
 		Assert.Null(((NewsArticleDictionary)Field<System.Collections.Hashtable>(form, "articleDictionaries")[Group]).GetNewsArticle(3));
+
+		MainForm offline = null;
+		Nntp.Unreachable(() => offline = OpenGroup());
+		Assert.Empty(Field<TreeView>(offline, "treeArticles").Nodes);
 	}
 
 	[Fact]

@@ -147,11 +147,12 @@ namespace DormeFen.Forms
 		}
 
 		/// <summary>
-		/// サーバに繋いで設定の認証をします
+		/// サーバに繋いで設定の認証をします。繋げなかったら知らせてnullを返します
 		/// </summary>
 		private NNTPClient Connect(){
 			NNTPClient client=new NNTPClient();
-			client.NewsConnect(ConfigurationManager.AppSettings["NewsServer"],119);
+			string msg=client.NewsConnect(ConfigurationManager.AppSettings["NewsServer"],119);
+			if(msg=="not connected"){MessageBox.Show(msg);return null;}
 			authentication.DoAuthentication(client);
 			return client;
 		}
@@ -163,6 +164,7 @@ namespace DormeFen.Forms
 			string group=((NewsGroupNode)e.Node).NewsGroupName;
 			NewsArticleDictionary articleDictionary=(NewsArticleDictionary)articleDictionaries[group];
 			NNTPClient client=Connect();
+			if(client==null)return;
 			treeArticles.Nodes.Clear();
 			client.GetHeaders(group,ref treeArticles,ref articleNodeDictionary,ref articleDictionary);
 			client.NewsDisconnect();
@@ -177,6 +179,7 @@ namespace DormeFen.Forms
 			if(node==null)return;
 			string body;
 			NNTPClient client=Connect();
+			if(client==null)return;
 			client.GetBody(node.Article.GetHeaderValue("Message-ID"),out body);
 			client.NewsDisconnect();
 			article=new NewsArticle(node.Article.GetHeaders(),body);
