@@ -63,9 +63,9 @@ namespace TestWeb
 		{
 			//日本語の奴はiso-2022-jpでエンコード
 			String str = "\"" + name + "\"";
-			// Is2ByteString is true only for plain ASCII letters, digits and the like. Any other
+			// IsSingleByteString is true only for plain ASCII letters, digits and the like. Any other
 			// name is encoded together with its surrounding quotes.
-			if(!TextCheck.Is2ByteString(name))
+			if(!TextCheck.IsSingleByteString(name))
 				str = header.GetSubjectEncode(str);
 			String tmp = str + " <" + address + ">";
 
@@ -78,7 +78,7 @@ namespace TestWeb
 		public String EncodeSubject(String subject)
 		{
 			String str;
-			if(TextCheck.Is2ByteString(subject))
+			if(TextCheck.IsSingleByteString(subject))
 				str = subject;
 			else
 				str = header.GetSubjectEncode(subject);

@@ -11,7 +11,7 @@ namespace TestWeb
 		/// <summary>
 		/// 文章に漢字、かな、カナが含まれていないかを確認します
 		/// </summary>
-		public static bool Is2ByteString(String src)
+		public static bool IsSingleByteString(String src)
 		{
 			// An empty string fails the match, so empty input counts as needing encoding.
 			Regex reg = new Regex("^[a-zA-z0-9\\.\\,\\s]+$");

@@ -195,7 +195,7 @@ namespace DormeFen.NNTP
 		/// <param name="subject">テキストのままの件名</param>
 		/// <returns>2バイト文字を含んでいれば暗号化された件名</returns>
 		public string EncodeSubject(string subject){
-			if(TextCheck.Is2ByteString(subject)){
+			if(TextCheck.IsSingleByteString(subject)){
 				return subject;
 			} else {
 				//暗号化
@@ -214,7 +214,7 @@ namespace DormeFen.NNTP
 			// From keeps the unencoded form for display; only the returned value goes into the
 			// header.
 			From=disp+" <"+address+">";
-			if(!TextCheck.Is2ByteString(name)){
+			if(!TextCheck.IsSingleByteString(name)){
 				disp=GetSubjectEncode(disp);
 			}
 			return disp+" <"+address+">";

@@ -4,7 +4,7 @@ namespace DormeFen.NNTP
 {
     public class TextCheck
     {
-        public static bool Is2ByteString(string src)
+        public static bool IsSingleByteString(string src)
         {
             // Empty input returns false, since "+" needs at least one character.
             Regex re = new Regex("^[a-zA-Z0-9\\.\\,\\s]+$");
