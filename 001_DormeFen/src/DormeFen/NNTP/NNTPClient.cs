@@ -207,8 +207,8 @@ public class NNTPClient{
 			input = body + "\r\n";
 			// The first three characters are the status code; 4xx or 5xx means no data lines
 			// follow, e.g. 423 / 100 = 4, and msg stays empty.
-			int ngStatus=int.Parse(input.Substring(0,3));
-			switch(ngStatus/100){
+			int status=int.Parse(input.Substring(0,3));
+			switch(status/100){
 				case 4:
 				case 5:
 					return input;
@@ -307,7 +307,7 @@ public class NNTPClient{
 		//レスポンスコード、記事数、最初の記事番号、最後の記事番号
 		ssrc=smsg.Split(charVar);
 		// The GROUP reply is "211 count first last", so index 3 is the last article number.
-		int start=int.Parse(ssrc[3]);
+		int last=int.Parse(ssrc[3]);
 		string msgInfo="<exFQfNHiFHA.2916@TK2MSFTNGP14.phx.gbl>";
 		//本体の暗号化されたもの
 		string header;
@@ -357,21 +357,20 @@ public class NNTPClient{
 		char[] charVar={' '};
 		ssrc=smsg.Split(charVar);
 		//最小記事番号と最大記事番号
-		int max=int.Parse(ssrc[2]);
+		int first=int.Parse(ssrc[2]);
 		int end=int.Parse(ssrc[3]);
 		//前回のendを最初にする。
 		if(articleDictionary.End>0){
-			int start=articleDictionary.End;
-			max=start;
+			first=articleDictionary.End;
 		} else {
-			articleDictionary.Start=max;
+			articleDictionary.Start=first;
 		}
 		articleDictionary.End=end;
-		MessageBox.Show(group + " " + max + " " + end);
+		MessageBox.Show(group + " " + first + " " + end);
 		//0件ではない限り
-		if(end>=max){
+		if(end>=first){
 			//指定範囲の記事のヘッダをくらってdictionaryに登録する
-			for(int i=max;i<=end;i++){
+			for(int i=first;i<=end;i++){
 				msg+=sendMessage("HEAD "+i);
 				string header;
 				msg+=getMultiMessage(out header);
