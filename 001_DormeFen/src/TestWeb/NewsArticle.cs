@@ -121,7 +121,7 @@ namespace TestWeb
 			outstr += "Content-Transfer-Encoding: 7bit\r\n";
 			outstr += "Date: " + strDate + "\r\n";
 			outstr += "Newsgroups: " + group + "\r\n";
-			outstr += "X-Newsreader: NNTP Poster 0.0.1 (test version)\r\n";
+			outstr += "X-Newsreader: " + NNTPClient.xreader + "\r\n";
 
 
 			

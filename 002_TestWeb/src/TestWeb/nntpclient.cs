@@ -54,9 +54,9 @@ namespace TestWeb
 
 			article += "Subject: ";
 			byte[] subbyte = System.Text.Encoding.GetEncoding("iso-2022-jp").GetBytes(subject);
-			string sublist = System.Convert.ToBase64String(subbyte);
-			sublist = "=?iso-2022-jp?B?" + sublist + "?=";
-			article += sublist + "\r\n";
+			string subjectstring = System.Convert.ToBase64String(subbyte);
+			subjectstring = "=?iso-2022-jp?B?" + subjectstring + "?=";
+			article += subjectstring + "\r\n";
 
 			article += "Content-Type: text/plain; charset=\"iso-2022-jp\"\r\n";
 			article += "Content-Transfer-Encoding: 7bit\r\n";
@@ -69,7 +69,7 @@ namespace TestWeb
 			article += "Date: " + strdate + zone + "\r\n";
 
 			article += "Newsgroups: " + group + "\r\n";
-			article += "X-Newsreader: NNTP Web Poster 0.1 beta\r\n";
+			article += "X-Newsreader: " + xreader + "\r\n";
 
 			article += "\r\n";
 
@@ -324,10 +324,10 @@ namespace TestWeb
 
 			// The GROUP reply is "211 count first last group", so index 3 is the newest article
 			// number. For example, 5000 requests HEAD 4985.
-			int count = Int32.Parse(linelist[3]);
+			int number = Int32.Parse(linelist[3]);
 
-			count -= 15;
-			message += sendMessage("HEAD " + count.ToString());
+			number -= 15;
+			message += sendMessage("HEAD " + number.ToString());
 
 			string lines = getMultiMessage();
 			message += lines;
