@@ -189,35 +189,34 @@ namespace TestWeb
 		//文字コードのコード化されている時の解析プログラム
 		private String DecodeBcode(String ptext)
 		{
-			String tmpstr = ptext;
-			String[] tmpb = tmpstr.Split('?');
-			if(tmpb[2] == "Q")
+			String[] list = ptext.Split('?');
+			if(list[2] == "Q")
 				return ptext;
-			byte[] tmpc = Convert.FromBase64String(tmpb[3]);
-			String tmpstr2 = Encoding.GetEncoding(tmpb[1]).GetString(tmpc);
-			if(tmpb[0] == "Re: =") return "Re: " + tmpstr2;
-			return tmpstr2;
+			byte[] base64 = Convert.FromBase64String(list[3]);
+			String decoded = Encoding.GetEncoding(list[1]).GetString(base64);
+			if(list[0] == "Re: =") return "Re: " + decoded;
+			return decoded;
 		}
 
 		//Content-Type:の中にcharsetが含まれているのでそれを処理する。
 		private String getCharValue(String content)
 		{
-			String tmp1 = "";
-			Int32 int1 = content.IndexOf(";", 0);
-			if(int1 >= 0)
-				tmp1 = content.Substring(0, int1);
+			String charset = "";
+			Int32 semi = content.IndexOf(";", 0);
+			if(semi >= 0)
+				charset = content.Substring(0, semi);
 			else
-				tmp1 = content;
-			Int32 int2 = tmp1.IndexOf("\"", 0);
-			Int32 int3 = tmp1.IndexOf("\"", int2 + 1);
-			if(int3 >= 0)
-				tmp1 = tmp1.Substring(int2 + 1, int3 - int2 - 1);
+				charset = content;
+			Int32 first = charset.IndexOf("\"", 0);
+			Int32 second = charset.IndexOf("\"", first + 1);
+			if(second >= 0)
+				charset = charset.Substring(first + 1, second - first - 1);
 			else
 			{
-				Int32 int4 = tmp1.IndexOf("=", 0);
-				tmp1 = tmp1.Substring(int4 + 1);
+				Int32 delimiter = charset.IndexOf("=", 0);
+				charset = charset.Substring(delimiter + 1);
 			}
-			return tmp1;
+			return charset;
 		}
 
 

@@ -168,11 +168,11 @@ namespace TestWeb
 			Match m = r.Match(ct);
 			if(m.Success)
 			{
-				string from = m.Groups["charset"].Value.ToString();
+				string charset = m.Groups["charset"].Value.ToString();
 				byte[] tmpbyte = Encoding.UTF8.GetBytes(body);
 				try
 				{
-					body = Encoding.GetEncoding(from).GetString(tmpbyte);
+					body = Encoding.GetEncoding(charset).GetString(tmpbyte);
 				}
 				catch(ArgumentException)
 				{

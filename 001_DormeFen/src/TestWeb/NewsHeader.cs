@@ -184,8 +184,8 @@ namespace TestWeb
 				string forward = m.Groups["forward"].Value.ToString();
 				string h = m.Groups["h"].Value.ToString();
 				string mi = m.Groups["m"].Value.ToString();
-				string keek = forward + h + ":" + mi;
-				return DateTime.TryParseExact(keek,
+				string withColon = forward + h + ":" + mi;
+				return DateTime.TryParseExact(withColon,
 					"ddd, d MMM yyyy HH':'mm':'ss zzz",
 					DateTimeFormatInfo.InvariantInfo,
 					DateTimeStyles.None, out Date

@@ -19,36 +19,36 @@ namespace TestWeb
 		{
 			Regex r = new Regex(@"[=](?<bit1>[0-9a-fA-F])(?<bit2>[0-9a-fA-F])");
 			String str = Regex.Replace(src, "=\r\n", "");
-			Match idxm = r.Match(str);
-			int tidx = 0;
+			Match m = r.Match(str);
+			int end = 0;
 			ArrayList arr = new ArrayList();
 
 			
-			while(idxm.Success)
+			while(m.Success)
 			{
-				String subsubstr = str.Substring(tidx, idxm.Index - tidx);
-				if(subsubstr != "")
+				String text = str.Substring(end, m.Index - end);
+				if(text != "")
 				{
-					byte[] tmparray = Encoding.ASCII.GetBytes(subsubstr);
+					byte[] tmparray = Encoding.ASCII.GetBytes(text);
 					foreach(byte x in tmparray)
 							arr.Add(x);
 				}
 
-				String tmpstr = idxm.Groups["bit1"].Value.ToString() +
-					idxm.Groups["bit2"].Value.ToString();
+				String tmpstr = m.Groups["bit1"].Value.ToString() +
+					m.Groups["bit2"].Value.ToString();
 				byte tmpbyte = Byte.Parse(tmpstr, System.Globalization.NumberStyles.AllowHexSpecifier);
 				arr.Add(tmpbyte);
 				// Every match is exactly three characters long, so copying resumes just after it.
-				tidx = idxm.Index + 3;
-				idxm = idxm.NextMatch();
+				end = m.Index + 3;
+				m = m.NextMatch();
 			}
 
-			if(tidx < str.Length)
+			if(end < str.Length)
 			{
-				String subsubstr = str.Substring(tidx, str.Length- tidx );
-				if(subsubstr != "")
+				String text = str.Substring(end, str.Length- end );
+				if(text != "")
 				{
-					byte[] tmparray = Encoding.ASCII.GetBytes(subsubstr);
+					byte[] tmparray = Encoding.ASCII.GetBytes(text);
 					foreach(byte x in tmparray)
 						arr.Add(x);
 				}
