@@ -25,8 +25,7 @@ namespace TestWeb
 		public NewsArticle(String h, String b)
 		{
 			header = new NewsHeader(h);
-			String str = header.GetHeaderValue("Content-Type");
-			body = new NewsBody(b , str);
+			body = new NewsBody(b, header.GetHeaderValue("Content-Type"));
 		}
 
 		#region 外部から利用するメソッド
@@ -67,9 +66,7 @@ namespace TestWeb
 			// name is encoded together with its surrounding quotes.
 			if(!TextCheck.IsSingleByteString(name))
 				str = header.GetSubjectEncode(str);
-			String tmp = str + " <" + address + ">";
-
-			return tmp;
+			return str + " <" + address + ">";
 		}
 
 		/// <summary>

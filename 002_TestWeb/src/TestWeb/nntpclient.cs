@@ -263,10 +263,9 @@ namespace TestWeb
 
 		private string DecodeBcode(string ptext)
 		{
-			string str = ptext;
 			// "=?charset?B?text?=" splits on '?' into "=", charset, "B", text, "=". With a "Re: "
 			// prefix, the first part is "Re: =".
-			string[] list = str.Split(new char[]{'?'} );
+			string[] list = ptext.Split(new char[]{'?'} );
 			
 			if (list[2]=="Q")
 				return ptext;

@@ -26,8 +26,7 @@ namespace DormeFen.Forms
 			get {
 				// FullPath joins the tree path with the tree's separator, so nested nodes map to
 				// nested folders under the startup directory.
-				string dummy = Application.StartupPath + "\\" + FullPath.Trim();
-				return dummy;
+				return Application.StartupPath + "\\" + FullPath.Trim();
 			}
 		}
 

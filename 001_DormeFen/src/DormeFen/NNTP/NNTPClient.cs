@@ -240,10 +240,9 @@ public class NNTPClient{
 	//base64デコード
 	//=?ISO-2022-JP?B?GyRCIW8jSSQhbyNJJCFvI0kkIRsoQg==?=
 
-	string msg = ptext;
 	//分離
 	char[] charVar ={'?'};
-	string [] sSrc = msg.Split(charVar);
+	string [] sSrc = ptext.Split(charVar);
 	// Splitting "=?ISO-2022-JP?B?text?=" on '?' gives "=", charset, form, text, "="; a leading
 	// "Re: " ends up in the first part.
 	if(sSrc[2] == "Q"){
@@ -302,10 +301,9 @@ public class NNTPClient{
 		//グループが無い時など
 		if(!gmsg.StartsWith("211"))return msg;
 		string[] ssrc;
-		string smsg=gmsg;
 		char[] charVar={' '};
 		//レスポンスコード、記事数、最初の記事番号、最後の記事番号
-		ssrc=smsg.Split(charVar);
+		ssrc=gmsg.Split(charVar);
 		// The GROUP reply is "211 count first last", so index 3 is the last article number.
 		int last=int.Parse(ssrc[3]);
 		string msgInfo="<exFQfNHiFHA.2916@TK2MSFTNGP14.phx.gbl>";
