@@ -17,12 +17,12 @@ namespace TestWeb
 			headers = new Hashtable(StringComparer.OrdinalIgnoreCase);
 			// Folded lines are unfolded by removing the CRLF before the whitespace, so
 			// "Subject: a\r\n b" becomes "Subject: a b".
-			string h2e = Regex.Replace(h, "\r\n(?=[ \t])", "");
+			string unfolded = Regex.Replace(h, "\r\n(?=[ \t])", "");
 			// A key must be followed by a colon and one space. The value runs to the next CR.
-			Regex reg1 = new Regex("(?<key>[-\\w]+): (?<value>[^\r]+)\r\n");
+			Regex reg = new Regex("(?<key>[-\\w]+): (?<value>[^\r]+)\r\n");
 			Match m;
 
-			m = reg1.Match(h2e);
+			m = reg.Match(unfolded);
 			while(m.Success == true)
 			{
 				string key = m.Groups["key"].Value.ToString();
@@ -86,15 +86,15 @@ namespace TestWeb
 
 			Match mt;
 			string ret = "";
-			int avail;
+			int end;
 
 			mt = reg.Match(src);
-			avail = 0;
+			end = 0;
 			while(mt.Success == true)
 			{
 				// encoded-word 同士の間の空白は除く
-				if(avail == 0 || src.Substring(avail, mt.Index - avail).Trim(' ', '\t') != "")
-					ret += src.Substring(avail, mt.Index - avail);
+				if(end == 0 || src.Substring(end, mt.Index - end).Trim(' ', '\t') != "")
+					ret += src.Substring(end, mt.Index - end);
 
 
 				string enc = mt.Groups["enc"].ToString();
@@ -120,12 +120,12 @@ namespace TestWeb
 					ret += mt.Value;
 				}
 				
-				avail = mt.Index + mt.Length;
+				end = mt.Index + mt.Length;
 				mt = mt.NextMatch();
 			}
 
-			if(avail < src.Length)
-				ret += src.Substring(avail, src.Length - avail);
+			if(end < src.Length)
+				ret += src.Substring(end, src.Length - end);
 
 			return ret;
 		}

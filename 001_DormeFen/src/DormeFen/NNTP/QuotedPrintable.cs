@@ -53,10 +53,10 @@ namespace DormeFen.NNTP
 				}
 			}
 			//最終的に帰ってくるバイト配列
-			byte[] src_UTF8=new byte[array.Count];
-			int r_count=0;
-			foreach(byte b in array)src_UTF8[r_count++]=b;
-			return src_UTF8;
+			byte[] bytes=new byte[array.Count];
+			int count=0;
+			foreach(byte b in array)bytes[count++]=b;
+			return bytes;
 		}
 	}
 }
