@@ -10,13 +10,19 @@ public class NetNewsTests
 	[Fact]
 	public void Button1ShowsTheLastArticleDecoded()
 	{
-		string head, body;
-		Nntp.Last("microsoft.public.jp.excel", out head, out body);
+		// The last article is made known first, whatever the server held before.
+		string subject = "表示 " + Guid.NewGuid();
+		TestWeb.NNTPClient client = new TestWeb.NNTPClient();
+		client.NewsConnect(Nntp.Server, 119);
+		client.Post(new NewsArticle().BeforePost("佐藤", "sato@example.jp", "microsoft.public.jp.excel", subject, "本文です。"));
+		client.NewsDisconnect();
 		string text = Nntp.Click(new NetNews.Form1(), "button1_Click", "textBox1");
 
+		string head, body;
+		Nntp.Last("microsoft.public.jp.excel", out head, out body);
 		NewsArticle last = new NewsArticle(head, body + ".\r\n");
-		Assert.Matches("[\u3040-\u30ff\u4e00-\u9fff]", last.GetHeaderValue("Subject"));
-		Assert.Contains("\r\n" + last.GetHeaderValue("Subject") + "\r\n", text);
+		Assert.Contains("\r\n" + subject + "\r\n", text);
+		Assert.StartsWith("本文です。", last.GetBody());
 		Assert.Contains(last.GetBody() + last.GetDate() + "\r\n", text);
 		Assert.Contains("このニュース記事は " + DateTime.Now.Year, text);
 	}

@@ -1,5 +1,6 @@
 using System;
 using System.Reflection;
+using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using TestWeb;
@@ -16,9 +17,15 @@ public class TestWebTests
 
 		Match group = Regex.Match(text, "^211 \\d+ \\d+ (\\d+) microsoft.public.jp.excel\r$", RegexOptions.Multiline);
 		Assert.True(group.Success, text);
-		Assert.Contains("HEAD " + (int.Parse(group.Groups[1].Value) - 15) + "\r\n", text);
+		string number = (int.Parse(group.Groups[1].Value) - 15).ToString();
+		Assert.Contains("HEAD " + number + "\r\n", text);
 		string subject = Regex.Match(text, "^205 .*\r\n(.*)\r\n", RegexOptions.Multiline).Groups[1].Value;
-		Assert.Matches("[\u3040-\u30ff\u4e00-\u9fff]", subject);
+		// Whatever the server holds at that number, the subject shown is its iso-2022-jp words decoded.
+		string head, body;
+		Nntp.Read("microsoft.public.jp.excel", number, out head, out body);
+		string raw = Regex.Match(Regex.Replace(head, "\r\n(?=[ \t])", ""), "^Subject: (.*)\r$", RegexOptions.Multiline).Groups[1].Value;
+		Assert.Equal(Regex.Replace(Regex.Replace(raw, "\\?=\\s+=\\?", "?==?"), "=\\?iso-2022-jp\\?B\\?(.*?)\\?=", word =>
+			Encoding.GetEncoding("iso-2022-jp").GetString(Convert.FromBase64String(word.Groups[1].Value)), RegexOptions.IgnoreCase), subject);
 		Assert.Contains("Subject : " + subject + "\r\n", text);
 		Assert.Contains("Message-ID : <", text);
 	}

@@ -15,13 +15,20 @@ static class Nntp
 	/// <summary>Returns the raw head and body of the last article in the group, each line ending in CRLF, dot-stuffing removed.</summary>
 	public static string Last(string group, out string head, out string body)
 	{
+		return Read(group, null, out head, out body);
+	}
+
+	/// <summary>As Last, for the article of the given number, or the last one when it is null.</summary>
+	public static string Read(string group, string number, out string head, out string body)
+	{
 		using (TcpClient client = new TcpClient(Server, 119))
 		{
 			StreamReader reader = new StreamReader(client.GetStream(), Encoding.ASCII);
 			StreamWriter writer = new StreamWriter(client.GetStream(), Encoding.ASCII) { NewLine = "\r\n", AutoFlush = true };
 			reader.ReadLine();
 			writer.WriteLine("GROUP " + group);
-			string last = reader.ReadLine().Split(' ')[3];
+			string reply = reader.ReadLine();
+			string last = number ?? reply.Split(' ')[3];
 			writer.WriteLine("HEAD " + last);
 			head = Block(reader);
 			writer.WriteLine("BODY " + last);
